@@ -111,7 +111,7 @@ namespace WebAPI
                 var result = await cmd.ExecuteScalarAsync();
 
                 // Eğer sonuç bir boolean değer ise (1 veya 0), bu değeri geri döndürüyoruz
-                return result != null && Convert.ToBoolean(result);
+                return result != null && result != DBNull.Value && Convert.ToBoolean(result);
             }
         }
     }

@@ -73,7 +73,7 @@ namespace WebAPI.Controllers
                 var dict = new Dictionary<string, object>();
                 foreach (DataColumn col in table.Columns)
                 {
-                    dict[col.ColumnName] = row[col];
+                    dict[col.ColumnName] = row.IsNull(col) ? null : row[col];
                 }
                 retList.Add(dict);
             }

@@ -33,6 +33,7 @@ public class JobTests
             "/api/Garanti/GetMusteriGaranti?apiKEY=YOUR_API_KEY&musteriKodu=M1");
         Assert.Equal(new[] { "M1 2024-05-01 Motor", "M1 2024-03-01 Pompa" },
             rows.Select(row => $"{row["MusteriKodu"]} {row["IadeTarihi"]} {row["StokAdi"]}"));
+        Assert.Equal(JsonValueKind.Null, rows[0]["Unvan"].ValueKind);
         var denied = await client.GetAsync("/api/Garanti/GetMusteriGaranti?apiKEY=wrong&musteriKodu=M1");
         Assert.Equal(HttpStatusCode.Unauthorized, denied.StatusCode);
     }
@@ -56,6 +57,7 @@ public class JobTests
             await sql.ExecuteSqlWithResultAsync("ali", "1234", "SELECT KULLANICIADI, SIFRE FROM MBTKULLANICILAR WHERE AKTIF = 1 ORDER BY 1"));
         Assert.True(await sql.ExecuteSqlWithBooleanResultAsync("ayse", "abc", "SELECT 1"));
         Assert.False(await sql.ExecuteSqlWithBooleanResultAsync("ayse", "abc", "SELECT 0"));
+        Assert.False(await sql.ExecuteSqlWithBooleanResultAsync("ayse", "abc", "SELECT NULL"));
         await Assert.ThrowsAsync<SqlException>(() => sql.ExecuteSqlAsync("ali", "1234", "SELEC 1"));
         await Assert.ThrowsAsync<UnauthorizedAccessException>(() => sql.ExecuteSqlAsync("ali", "wrong", "SELECT 1"));
         await Assert.ThrowsAsync<UnauthorizedAccessException>(() => sql.ExecuteSqlWithResultAsync("veli", "1234", "SELECT 1"));

@@ -50,8 +50,7 @@ namespace WebAPI.Controllers
             }
 
 
-            var mdt = DataTableToList(table);
-            return Ok(mdt);
+            return Ok(DataTableToList(table));
         }
 
         private async Task<bool> AuthenticateUser(string apiKEY)

@@ -7,7 +7,7 @@ using Microsoft.Extensions.Configuration;
 using WebAPI;
 using Xunit;
 
-public class JobTests
+public class WebAPITests
 {
     static readonly string Connection = StartDatabase();
 
